@@ -40,7 +40,7 @@ namespace StopStarvingYourselves.Patches.DefaultSettlementProsperityModelPatches
                 addition += prosperity - neededProsperityForTargetSurplus;
             }
 
-            if (addition > 0)
+            if (prosperity > neededProsperityForTargetSurplus)
             {
                 // Any positive growth is cancelled as well, so the final daily change is minus the
                 // correction rather than the game's growth minus it. For growth 3 and rate 1 the
