@@ -10,7 +10,7 @@ namespace TaleWorlds.CampaignSystem.GameComponents
     {
         public ExplainedNumber CalculateProsperityChange(Town fortification, bool includeDescriptions = false)
         {
-            var result = new ExplainedNumber(0f, includeDescriptions);
+            var result = new ExplainedNumber();
             this.CalculateProsperityChangeInternal(fortification, ref result);
             return result;
         }

@@ -79,12 +79,6 @@ namespace TaleWorlds.CampaignSystem
     {
         private List<(string Name, float Value)> _lines;
 
-        public ExplainedNumber(float baseNumber = 0f, bool includeDescriptions = false)
-        {
-            this._lines = new List<(string Name, float Value)>();
-            this.ResultNumber = baseNumber;
-        }
-
         public float ResultNumber { get; private set; }
 
         public IReadOnlyList<(string Name, float Value)> Lines => this._lines ?? new List<(string Name, float Value)>();
@@ -109,7 +103,7 @@ namespace TaleWorlds.CampaignSystem
 
         public ExplainedNumber CalculateTownFoodStocksChange(Town town, bool includeMarketStocks = true, bool includeDescriptions = false)
         {
-            var result = new ExplainedNumber(0f, includeDescriptions);
+            var result = new ExplainedNumber();
             result.Add(town.FoodProduction, new TextObject("Production"));
             result.Add(-town.Prosperity / this.NumberOfProsperityToEatOneFood, new TextObject("Prosperity"));
             return result;
