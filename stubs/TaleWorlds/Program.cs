@@ -103,7 +103,7 @@ namespace TaleWorlds.Launcher
                 Campaign.Current.Settlements.ForEach(CampaignEvents.DailyTickSettlementEvent.Invoke);
                 foreach (var settlement in Campaign.Current.Settlements.Where(x => x.Town != null))
                 {
-                    changes[settlement] = Campaign.Current.Models.SettlementProsperityModel.CalculateProsperityChange(settlement.Town, true);
+                    changes[settlement] = Campaign.Current.Models.SettlementProsperityModel.CalculateProsperityChange(settlement.Town);
                     settlement.Town.Prosperity += changes[settlement].ResultNumber;
                 }
             }

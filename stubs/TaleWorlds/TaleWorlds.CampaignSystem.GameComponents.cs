@@ -8,7 +8,7 @@ namespace TaleWorlds.CampaignSystem.GameComponents
 {
     public class DefaultSettlementProsperityModel
     {
-        public ExplainedNumber CalculateProsperityChange(Town fortification, bool includeDescriptions = false)
+        public ExplainedNumber CalculateProsperityChange(Town fortification)
         {
             var result = new ExplainedNumber();
             this.CalculateProsperityChangeInternal(fortification, ref result);

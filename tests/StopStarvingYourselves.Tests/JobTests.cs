@@ -32,7 +32,7 @@ namespace StopStarvingYourselves.Tests
         private static string Run(string line) => TaleWorlds.Library.CommandLineFunctionality.CommandLineFunctionality.CallFunction(line);
 
         private List<(string Name, float Value)> Starvation() => Campaign.Current.Models.SettlementProsperityModel
-            .CalculateProsperityChange(this._town.Town, true).Lines.Where(x => x.Name == "Avoid Starvation").ToList();
+            .CalculateProsperityChange(this._town.Town).Lines.Where(x => x.Name == "Avoid Starvation").ToList();
 
         [Fact]
         public void StartAddsTheBehaviorToCampaignsOnlyAndPatchesOnce()
