@@ -22,11 +22,11 @@ namespace StopStarvingYourselves
         /// Reads prosperity from Town when Settlement has no Prosperity property, otherwise by
         /// reflection, so one build can run against either API shape.
         /// </summary>
-        internal float Prosperity(Settlement s) => this.UseTownProsperityProperty ? s.Town.Prosperity : (float)AccessTools.Property(this._settlementType, "Prosperity").GetValue((object)s);
+        internal float Prosperity(Settlement s) => this.UseTownProsperityProperty ? s.Town.Prosperity : (float)AccessTools.Property(this._settlementType, "Prosperity").GetValue(s);
 
         internal int FoodSurplusTarget = 10;
         internal int CorrectionRate = 1;
-        internal readonly bool UseTownProsperityProperty = AccessTools.Property(typeof(Settlement), "Prosperity") == (System.Reflection.PropertyInfo)null;
+        internal readonly bool UseTownProsperityProperty = AccessTools.Property(typeof(Settlement), "Prosperity") == null;
 
         public override void RegisterEvents()
         {
@@ -96,7 +96,7 @@ namespace StopStarvingYourselves
             var id = settlement.Id.ToString();
 
             // Returns 0 for a settlement with no entries, which avoids dividing by zero.
-            return !this._foodChangeHistory.ContainsKey(id) || this._foodChangeHistory[id].Count < 1 ? (float)0 : this._foodChangeHistory[id].Sum() / this._foodChangeHistory[id].Count;
+            return !this._foodChangeHistory.ContainsKey(id) || this._foodChangeHistory[id].Count < 1 ? 0f : this._foodChangeHistory[id].Sum() / this._foodChangeHistory[id].Count;
         }
 
         public override void SyncData(IDataStore dataStore)
