@@ -33,7 +33,7 @@ namespace StopStarvingYourselves.Commands
 
             // Takes the first settlement whose name matches regardless of case; other settlements
             // with the same name cannot be reached.
-            var settlement = Settlement.FindFirst((Settlement x) => string.Compare(x.Name.ToString(), strings[0], StringComparison.OrdinalIgnoreCase) == 0);
+            var settlement = Settlement.FindFirst(x => string.Compare(x.Name.ToString(), strings[0], StringComparison.OrdinalIgnoreCase) == 0);
 
             if (settlement == null)
             {

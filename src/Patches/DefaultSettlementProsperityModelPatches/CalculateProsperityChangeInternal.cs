@@ -46,7 +46,7 @@ namespace StopStarvingYourselves.Patches.DefaultSettlementProsperityModelPatches
                 // correction rather than the game's growth minus it. For growth 3 and rate 1 the
                 // entry is -4 and the result is -1.
                 addition += explainedNumber.ResultNumber > 0 ? explainedNumber.ResultNumber : 0;
-                explainedNumber.Add(-addition, new TextObject("{=SSYugueEyHyf}Avoid Starvation", null), null);
+                explainedNumber.Add(-addition, new TextObject("{=SSYugueEyHyf}Avoid Starvation"));
             }
         }
     }
