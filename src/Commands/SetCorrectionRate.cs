@@ -39,12 +39,12 @@ namespace StopStarvingYourselves.Commands
                 return "An unexpected error occurred";
             }
 
-            var oldCorrectionrate = foodMovingAverageCampaignBehavior.CorrectionRate;
+            var oldCorrectionRate = foodMovingAverageCampaignBehavior.CorrectionRate;
             // The new rate is stored on the behavior, so SyncData saves it and it applies from the
             // next prosperity calculation.
             foodMovingAverageCampaignBehavior.CorrectionRate = newCorrectionRate;
 
-            return "Correction Rate changed from " + oldCorrectionrate + " to " + newCorrectionRate;
+            return "Correction Rate changed from " + oldCorrectionRate + " to " + newCorrectionRate;
         }
     }
 }
